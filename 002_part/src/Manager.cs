@@ -175,11 +175,16 @@ public class Manager : MonoBehaviour{
 				columnArrayDict[i][k].GetComponent<Cube>().RowIndex = ikk;
 				columnArrayDict[i][k].transform.position = new Vector3(columnArrayDict[i][k].transform.position.x, aa, columnArrayDict[i][k].transform.position.z);
 				columnArrayDict[i][k].GetComponent<SpriteRenderer>().enabled = true;
+				// They rise 8.4 onto rows 3, 2 and 1 and count in their column's height.
+				columnArrayDict[i][k].GetComponent<Cube>().Advance(0);
+				columnArrayDict[i][k].GetComponent<Cube>().OnScene = true;
+				maxColumnDict[i] += 1;
 				aa -= 1.2f;
 				ikk--;
 			}
 			aa = -10.06f;
 		}
+		CompareLimit();
 
 		// Touch stays off until ReadyGo's countdown finishes.
 		disableEventSys();
@@ -226,8 +231,10 @@ public class Manager : MonoBehaviour{
 	}
 
 	public virtual  IEnumerator BeginGame(){
+		SoundManager.instance.OnPlayBdSound(true);
 		StartCoroutine(ReadyGo());
 		StartCoroutine(CubeCoroutine());
+		StartCoroutine(ShowDownPanel());
 		yield return null;
 	}
 
@@ -731,6 +738,7 @@ public class Manager : MonoBehaviour{
 		// The result panel waits until a round-ending path clears blockShowPanel.
 		while(blockShowPanel)
 			yield return null;
+		yield return StartCoroutine(ReceiveAnimationCoroutine());
 
 		if(GameData.vsMode){
 			if(yourReceive == "Win"){
