@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace Soomla.Store {
 	public static class StoreInventory {
-		static readonly Dictionary<string, int> balances = new Dictionary<string, int>();
+		public static readonly Dictionary<string, int> balances = new Dictionary<string, int>();
 
 		public static void BuyItem(string itemId) { Console.WriteLine("store: " + itemId + " not paid"); }
 
