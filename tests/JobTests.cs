@@ -149,6 +149,7 @@ public class JobTests : Play {
 		var cube = Cubes()[0];
 		Tap("pause");
 		Assert.Equal(0, Y("pausePanel"));
+		Assert.Equal(0, Time.timeScale);
 		Engine.Run(10);
 		Assert.Equal(3, Column(0).Length);
 		Assert.False(Program.Tapped(cube.gameObject.name));
@@ -234,7 +235,7 @@ public class JobTests : Play {
 		Assert.False(Manager.instance.AI);
 
 		var before = Cubes().Count;
-		other.SendMessage("dx4x4");
+		other.SendMessage("d0x4xx");
 		Assert.True(Until(() => Cubes().Count == before + 1, 2, other));
 		Assert.Equal(3, Cubes().OrderBy(c => -c.transform.position.y).First().CubeIndex);
 

@@ -9,7 +9,7 @@ public class RuleTests : Play {
 	public void A_tap_that_would_pass_20_is_refused_and_a_second_tap_deselects() {
 		Solo();
 		var cubes = Cubes();
-		cubes[0].CubeIndex = 8;
+		cubes[0].CubeIndex = 5;
 		cubes[1].CubeIndex = 1;
 		Manager.instance.CubeNumberCount = 15;
 		Tap(cubes[0].gameObject.name);
