@@ -13,13 +13,10 @@ namespace AppWarp {
 		NetworkStream stream;
 		readonly List<byte> pending = new List<byte>();
 
-		public static string[] Address {
-			get { return (Environment.GetEnvironmentVariable("WARP_SERVER") ?? "localhost:12346").Split(':'); }
-		}
-
 		public bool Connect(string user) {
+			var address = (Environment.GetEnvironmentVariable("WARP_SERVER") ?? "localhost:12346").Split(':');
 			try {
-				stream = new TcpClient(Address[0], int.Parse(Address[1])).GetStream();
+				stream = new TcpClient(address[0], int.Parse(address[1])).GetStream();
 			}
 			catch (SocketException) {
 				return false;
