@@ -134,7 +134,7 @@ public class Manager : MonoBehaviour{
 		// There are 35 colliders, one for each of the 5 columns of 7 cubes filled below.
 		cubeColliders = new Collider2D[35];
 
-		LeanTween.addListener(gameObject, (int)ReceiveEvent.showPnael, ShowPanelReceive);
+		LeanTween.addListener(gameObject, (int)ReceiveEvent.showPanel, ShowPanelReceive);
 		LeanTween.addListener(gameObject, (int)ReceiveEvent.Game, GameReceive);
 		LeanTween.addListener(gameObject, (int)ReceiveEvent.leaveRoom, UserLeaveRoomReceive);
 		LeanTween.addListener(gameObject, (int)ReceiveEvent.nameEnemy, GetEnemyName);
@@ -866,7 +866,7 @@ public class Manager : MonoBehaviour{
 	public virtual  void OnPanelOutTweenComplete(){
 		// Listeners are removed before the scene load so events are not delivered to this object
 		// after the new scene loads.
-		LeanTween.removeListener(gameObject, (int)ReceiveEvent.showPnael, ShowPanelReceive);
+		LeanTween.removeListener(gameObject, (int)ReceiveEvent.showPanel, ShowPanelReceive);
 		LeanTween.removeListener(gameObject, (int)ReceiveEvent.Game, GameReceive);
 		LeanTween.removeListener(gameObject, (int)ReceiveEvent.leaveRoom, UserLeaveRoomReceive);
 		LeanTween.removeListener(gameObject, (int)ReceiveEvent.nameEnemy, GetEnemyName);

@@ -2,7 +2,7 @@
 /// LeanTween event ids that appwarp raises for Manager; 0 and 6 belong to the menu.
 /// </summary>
 public enum ReceiveEvent {
-	showPnael = 10,
+	showPanel = 10,
 	Game,
 	leaveRoom,
 	nameEnemy

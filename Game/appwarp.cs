@@ -72,7 +72,7 @@ public class appwarp : MonoBehaviour {
 			case 'n': LeanTween.dispatchEvent((int)ReceiveEvent.nameEnemy, data); break;
 			case 'd': receiveStr = data; isReceive = true; break;
 			case 'g': LeanTween.dispatchEvent((int)ReceiveEvent.Game, data); break;
-			case 'p': LeanTween.dispatchEvent((int)ReceiveEvent.showPnael); break;
+			case 'p': LeanTween.dispatchEvent((int)ReceiveEvent.showPanel); break;
 		}
 	}
 
