@@ -190,15 +190,15 @@ public class Cube : MonoBehaviour {
         set{ cubeIndex = value; }
     }
     
-    public object NormalCube {
+    public Sprite NormalCube {
         // Setting NormalCube also shows that sprite at once.
-        set{ normalCube = (Sprite)value; 
+        set{ normalCube = value; 
 				GetComponent<SpriteRenderer>().sprite = normalCube;
 			}
     }
     
-    public object TouchCube {
-        set{ touchCube = (Sprite)value; }
+    public Sprite TouchCube {
+        set{ touchCube = value; }
     }
 
 

@@ -69,16 +69,16 @@ public class Manager : MonoBehaviour{
 	Sprite[] touchCubePool;
 
 	Vector2 cubeInitPoint = new Vector2(0,-10.06f);
-	UnityScript.Lang.Array xPosArray = new UnityScript.Lang.Array(-2.4f, -1.2f, 0, 1.2f, 2.4f);
+	float[] xPosArray = {-2.4f, -1.2f, 0, 1.2f, 2.4f};
 
 	Dictionary<int , int> columnDict = new Dictionary<int , int>();
 	Dictionary<int , int> maxColumnDict = new Dictionary<int , int>();
 	Dictionary<int , GameObject[]> columnArrayDict = new Dictionary<int , GameObject[]>();
 	Collider2D[] cubeColliders;
 
-	UnityScript.Lang.Array aiDownCubeRate = new UnityScript.Lang.Array(2,2,3,3,3,3,3,4,4,4,4,4,5,5,5,5,5,6,6,6);
-	UnityScript.Lang.Array aiDownCubeIndex = new UnityScript.Lang.Array(0,0,0,1,1,1,2,2,2,3,3,3,4,4,5,5,6,7,8,9);
-	UnityScript.Lang.Array aiDownCubeGroup = new UnityScript.Lang.Array(992, 884, 776, 875, 668, 5555, 44444, 44228, 33347, 23339);
+	int[] aiDownCubeRate = {2,2,3,3,3,3,3,4,4,4,4,4,5,5,5,5,5,6,6,6};
+	int[] aiDownCubeIndex = {0,0,0,1,1,1,2,2,2,3,3,3,4,4,5,5,6,7,8,9};
+	int[] aiDownCubeGroup = {992, 884, 776, 875, 668, 5555, 44444, 44228, 33347, 23339};
 
 	string sceneIndex; // What the scene that next level will load
 	string playerStr, yourReceive;
@@ -151,9 +151,9 @@ public class Manager : MonoBehaviour{
 			for (var k  = 0; k < 7; k++){
 				GameObject bg = null;
 
-				bg = Instantiate(UnityEngine.Resources.Load("Cube", typeof(GameObject)) as GameObject, cubeInitPoint, Quaternion.identity) as GameObject;
+				bg = Instantiate(UnityEngine.Resources.Load("Cube", typeof(GameObject)), cubeInitPoint, Quaternion.identity) as GameObject;
 				bg.name = i + "Cube" + k;
-				bg.transform.position = new Vector3(Convert.ToSingle(xPosArray[i]), bg.transform.position.y, bg.transform.position.z);
+				bg.transform.position = new Vector3(xPosArray[i], bg.transform.position.y, bg.transform.position.z);
 				bg.GetComponent<Cube>().ColumnIndex = i;
 				cubeColliders[j] = bg.GetComponent<Collider2D>();
 				columnArrayDict[i][k] = bg;
@@ -337,7 +337,7 @@ public class Manager : MonoBehaviour{
 		var waitReceive = true;
 
 		ran = UnityEngine.Random.Range(0, 20);
-		asDownSec = (int)aiDownCubeRate[ran];
+		asDownSec = aiDownCubeRate[ran];
 
 		while (isTrueForCubeCoro) {
 			levelTime += Time.deltaTime;
@@ -405,9 +405,9 @@ public class Manager : MonoBehaviour{
 							aiCurrentTime = 0;
 							// 0 ~ 19
 							ran = UnityEngine.Random.Range(0, 20);
-							asDownSec = (int)aiDownCubeRate[ran];
+							asDownSec = aiDownCubeRate[ran];
 							ran = UnityEngine.Random.Range(0, 10);
-							grpNum = (int)aiDownCubeGroup[ran];
+							grpNum = aiDownCubeGroup[ran];
 							// Only the first half of the group's digits are dropped, rounded up.
 							// For 44444 that is ceil(5 * 0.5) = 3 digits, and for 992 it is 2.
 							byteCount = (int)Mathf.Ceil(grpNum.ToString().Length * 0.5f);
@@ -539,9 +539,9 @@ public class Manager : MonoBehaviour{
 		}
 	}
 		
-	public virtual  void ReportScore(object score , object leaderboardID ){
+	public virtual  void ReportScore(long score , string leaderboardID ){
 		Debug.Log("Reporting score " + score + " on leaderboard " + leaderboardID);
-		Social.ReportScore(Convert.ToInt64(score), (string)leaderboardID, success => {
+		Social.ReportScore(score, leaderboardID, success => {
 		           Debug.Log(success ? "Reported score successfully" : "Failed to report score");}
 		);
 	}

@@ -47,11 +47,11 @@ public class Menu : MonoBehaviour {
 	public virtual void Start () {
 		// Any saved value other than 0 counts as sound on, matching OnMusicSwitch.
 		if(GameData.musicSwitch == 0) {
-			((SpriteRenderer)buttons[5].GetComponent(typeof(SpriteRenderer))).sprite = soundBtnPool[0];
+			buttons[5].GetComponent<SpriteRenderer>().sprite = soundBtnPool[0];
 			SoundManager.instance.OnSoundSwitch(0);
 		}
 		else {
-			((SpriteRenderer)buttons[5].GetComponent(typeof(SpriteRenderer))).sprite = soundBtnPool[1];
+			buttons[5].GetComponent<SpriteRenderer>().sprite = soundBtnPool[1];
 			SoundManager.instance.OnSoundSwitch(1);
 		}
 		Debug.Log("Menu Start");
@@ -165,12 +165,12 @@ public class Menu : MonoBehaviour {
 	public virtual void OnMusicSwitch() {
 		if(GameData.musicSwitch == 1) {
 			GameData.musicSwitch = 0;
-			((SpriteRenderer)buttons[5].GetComponent(typeof(SpriteRenderer))).sprite = soundBtnPool[0];
+			buttons[5].GetComponent<SpriteRenderer>().sprite = soundBtnPool[0];
 			SoundManager.instance.OnSoundSwitch(0);
 		}
 		else {
 			GameData.musicSwitch = 1;
-			((SpriteRenderer)buttons[5].GetComponent(typeof(SpriteRenderer))).sprite = soundBtnPool[1];
+			buttons[5].GetComponent<SpriteRenderer>().sprite = soundBtnPool[1];
 			SoundManager.instance.OnSoundSwitch(1);
 		}
 

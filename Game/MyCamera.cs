@@ -10,7 +10,7 @@ public class MyCamera : MonoBehaviour {
 
 	public virtual void Awake () {
 		Debug.Log("set GUILayer.");
-		GameData.gLayer = (GUILayer) GetComponent(typeof(GUILayer));
+		GameData.gLayer = GetComponent<GUILayer>();
 	}
 
 	public virtual void Start () {

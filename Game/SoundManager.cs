@@ -13,12 +13,12 @@ public class SoundManager : MonoBehaviour {
 	public AudioClip[] sfx;
 
 	/// <summary>
-	/// Write-only; the value is unboxed as a float and sets the background loop's pitch.
+	/// Write-only; the value sets the background loop's pitch.
 	/// </summary>
-	public virtual object BdSoundPitch {
+	public virtual float BdSoundPitch {
 		set {
 			Debug.Log(value);
-			audioSources[0].pitch = Boo.Lang.Runtime.RuntimeServices.UnboxSingle(value);
+			audioSources[0].pitch = value;
 		}
 	}
 

@@ -70,8 +70,6 @@ namespace UnityEngine {
 
 		public T GetComponent<T>() { return components.OfType<T>().FirstOrDefault(); }
 
-		public Component GetComponent(Type type) { return components.FirstOrDefault(type.IsInstanceOfType); }
-
 		public T AddComponent<T>() where T : Component, new() {
 			var c = new T();
 			Attach(c);
@@ -103,7 +101,6 @@ namespace UnityEngine {
 		public GameObject gameObject;
 		public Transform transform { get { return gameObject.transform; } }
 		public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
-		public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
 	}
 
 	public class Behaviour : Component {
@@ -431,18 +428,4 @@ namespace UnityEngine.UI {
 namespace UnityEngine.Events {
 	// The scripts import this namespace and use nothing from it.
 	public class UnityEvent { }
-}
-
-namespace UnityScript.Lang {
-	public class Array {
-		readonly object[] items;
-		public Array(params object[] items) { this.items = items; }
-		public object this[int index] { get { return items[index]; } }
-	}
-}
-
-namespace Boo.Lang.Runtime {
-	public static class RuntimeServices {
-		public static float UnboxSingle(object value) { return Convert.ToSingle(value); }
-	}
 }
