@@ -139,7 +139,7 @@ public class Manager : MonoBehaviour{
 		LeanTween.addListener(gameObject, (int)ReceiveEvent.leaveRoom, UserLeaveRoomReceive);
 		LeanTween.addListener(gameObject, (int)ReceiveEvent.nameEnemy, GetEnemyName);
 
-		var aa = -10.06f;
+		var posY = cubeInitPoint.y;
 		int randomNum = 0;
 		var j = 0;
 		bestNumber.text = GameData.highScore.ToString();
@@ -149,20 +149,18 @@ public class Manager : MonoBehaviour{
 			maxColumnDict.Add(i , 0);
 			columnArrayDict.Add(i , new GameObject[7]);
 			for (var k  = 0; k < 7; k++){
-				GameObject bg = null;
-
-				bg = Instantiate(UnityEngine.Resources.Load("Cube", typeof(GameObject)), cubeInitPoint, Quaternion.identity) as GameObject;
-				bg.name = i + "Cube" + k;
-				bg.transform.position = new Vector3(xPosArray[i], bg.transform.position.y, bg.transform.position.z);
-				bg.GetComponent<Cube>().ColumnIndex = i;
-				cubeColliders[j] = bg.GetComponent<Collider2D>();
-				columnArrayDict[i][k] = bg;
+				GameObject cube = Instantiate(UnityEngine.Resources.Load("Cube", typeof(GameObject)), cubeInitPoint, Quaternion.identity) as GameObject;
+				cube.name = i + "Cube" + k;
+				cube.transform.position = new Vector3(xPosArray[i], cube.transform.position.y, cube.transform.position.z);
+				cube.GetComponent<Cube>().ColumnIndex = i;
+				cubeColliders[j] = cube.GetComponent<Collider2D>();
+				columnArrayDict[i][k] = cube;
 				j ++;
 			}
 		}
 
 		for(var i = 0; i < 5; i++){
-			var ikk = 3;
+			var rowIndex = 3;
 			for(var k = 0; k < 3; k++){
 				// The integer Range excludes its upper bound, so this gives 0 to 8, one for each
 				// colour sprite.
@@ -172,17 +170,17 @@ public class Manager : MonoBehaviour{
 				columnArrayDict[i][k].GetComponent<Cube>().TouchCube = touchCubePool[randomNum];
 				// The three starting cubes get rows 3, 2 and 1, each placed 1.2 units lower than
 				// the last.
-				columnArrayDict[i][k].GetComponent<Cube>().RowIndex = ikk;
-				columnArrayDict[i][k].transform.position = new Vector3(columnArrayDict[i][k].transform.position.x, aa, columnArrayDict[i][k].transform.position.z);
+				columnArrayDict[i][k].GetComponent<Cube>().RowIndex = rowIndex;
+				columnArrayDict[i][k].transform.position = new Vector3(columnArrayDict[i][k].transform.position.x, posY, columnArrayDict[i][k].transform.position.z);
 				columnArrayDict[i][k].GetComponent<SpriteRenderer>().enabled = true;
 				// They rise 8.4 onto rows 3, 2 and 1 and count in their column's height.
 				columnArrayDict[i][k].GetComponent<Cube>().Advance(0);
 				columnArrayDict[i][k].GetComponent<Cube>().OnScene = true;
 				maxColumnDict[i] += 1;
-				aa -= 1.2f;
-				ikk--;
+				posY -= 1.2f;
+				rowIndex--;
 			}
-			aa = -10.06f;
+			posY = cubeInitPoint.y;
 		}
 		CompareLimit();
 
@@ -240,17 +238,16 @@ public class Manager : MonoBehaviour{
 
 	public virtual  IEnumerator ReadyGo(){
 		readyPanel.gameObject.SetActive(true);
-		float posYs = 12;
-		pausePanel.transform.position = new Vector3(pausePanel.transform.position.x,posYs,pausePanel.transform.position.z);
+		pausePanel.transform.position = new Vector3(pausePanel.transform.position.x,12,pausePanel.transform.position.z);
 		isPause = false;
 		Time.timeScale = 1;
 		// Touch is enabled only after the 1.5s ready display and the start of the go fade.
 		yield return new WaitForSeconds(1.5f);
 		readyPanel.gameObject.SetActive(false);
 		goPanel.gameObject.SetActive(true);
-		var aa = goPanel.GetComponent<SpriteRenderer>().color;
-		aa.a = 1;
-		goPanel.GetComponent<SpriteRenderer>().color = aa;
+		var color = goPanel.color;
+		color.a = 1;
+		goPanel.color = color;
 		LeanTween.alpha(goPanel.gameObject, 0, 0.7f).setEase(LeanTweenType.easeInCubic);
 		// Before this, touchEvent was disabled
 		enableEventSys();
@@ -285,10 +282,7 @@ public class Manager : MonoBehaviour{
 
 	public virtual  IEnumerator WarningCoroutine(){
 		var isTrue = true;
-		var duration = 0.5f;
 		var currentTime = 1f;
-		var lerp = 0f;
-		var tmpa = 0f;
 
 		if(rowLimit == 6)
 			SoundManager.instance.OnPlaySfx(5);
@@ -299,24 +293,22 @@ public class Manager : MonoBehaviour{
 			// pulse.
 			if(currentTime >= 1){
 				currentTime = 0;
-				var bg = warning.color;
-				bg.a = 1;
-				warning.color = bg;
+				var full = warning.color;
+				full.a = 1;
+				warning.color = full;
 			}
-			var tmp = Mathf.Lerp(warning.color.a, 0, 0.05f);
-			var constA = warning.color;
-			constA.a = tmp;
-			warning.color = constA;
+			var faded = warning.color;
+			faded.a = Mathf.Lerp(warning.color.a, 0, 0.05f);
+			warning.color = faded;
 			// The warning flashes only while the row limit is exactly 6. It stops on a drop below
 			// 6 or on reaching 7, and the alpha is then zeroed.
 			if (rowLimit < 6 || rowLimit >= 7)
 				isTrue = false;
 			yield return null;
 		}
-		var bgg = 0;
-		var vv = warning.color;
-		vv.a = bgg;
-		warning.color = vv;
+		var cleared = warning.color;
+		cleared.a = 0;
+		warning.color = cleared;
 	}
 
 	public virtual  void OnFadInTweenComplete(){
@@ -327,14 +319,12 @@ public class Manager : MonoBehaviour{
 		float currentTime = 0;
 		int ran = 0;
 		float aiCurrentTime = 0;
-		int aiIndex = 0;
 		int asDownSec = 0;
 		int grpNum = 0;
 		string grpStr = null;
 		float yPos = 7.94f;
 		int byteCount= 0;
 		float levelTime = 0;
-		var waitReceive = true;
 
 		ran = UnityEngine.Random.Range(0, 20);
 		asDownSec = aiDownCubeRate[ran];
@@ -636,7 +626,7 @@ public class Manager : MonoBehaviour{
 	public virtual  void SetCurrentScore(){
 		// The score grows with the square of the cubes cleared at once. Clearing 4 adds 50 * 16 =
 		// 800, and the total is capped at 9999999999.
-		currentScore = Mathf.Min(currentScore + 50 * (touchCount * touchCount), 9999999999);
+		currentScore = Mathf.Min(currentScore + GameData.scoreUnit * (touchCount * touchCount), 9999999999);
 		sceneScoreNumber.text = currentScore.ToString();
 		scoreNumber.text = currentScore.ToString();
 		if(!GameData.vsMode)
@@ -776,31 +766,29 @@ public class Manager : MonoBehaviour{
 		if(!GameData.vsMode){
 			if(isPause){
 				fading.GetComponent<SpriteRenderer>().enabled = false;
-				var aa = fading.GetComponent<SpriteRenderer>().color;
-				aa.a = 0;
-				fading.GetComponent<SpriteRenderer>().color = aa;
+				var color = fading.GetComponent<SpriteRenderer>().color;
+				color.a = 0;
+				fading.GetComponent<SpriteRenderer>().color = color;
 				StartCoroutine(ReadyGo());
 			}
 			else{
 				fading.GetComponent<SpriteRenderer>().enabled = true;
-				var aa = fading.GetComponent<SpriteRenderer>().color;
-				aa.a = 1;
-				fading.GetComponent<SpriteRenderer>().color = aa;
+				var color = fading.GetComponent<SpriteRenderer>().color;
+				color.a = 1;
+				fading.GetComponent<SpriteRenderer>().color = color;
 				isPause = true;
 				// Setting timeScale to 0 stops Time.deltaTime-based timers. ReadyGo restores it to
 				// 1 when play resumes.
 				Time.timeScale = 0;
 				disableEventSys();
-				var tmp = 0;
-				pausePanel.transform.position = new Vector3(pausePanel.transform.position.x,tmp,pausePanel.transform.position.z);
+				pausePanel.transform.position = new Vector3(pausePanel.transform.position.x,0,pausePanel.transform.position.z);
 			}
 		}
 	}
 
 	public virtual  void OnQuit(){
 		Time.timeScale = 1;
-		float posYs = 12;
-		pausePanel.transform.position = new Vector3(pausePanel.transform.position.x,posYs,pausePanel.transform.position.z);
+		pausePanel.transform.position = new Vector3(pausePanel.transform.position.x,12,pausePanel.transform.position.z);
 		sceneIndex = "000";
 		if (GameData.vsMode) { // 連線模式會有讀取時間如果一開始在讀取，所以會卡在讀取而不是來到vs畫面
 			if(!AI){
@@ -823,8 +811,7 @@ public class Manager : MonoBehaviour{
 
 	public virtual  void OnRetry(){
 		Time.timeScale = 1;
-		float posYs = 12;
-		pausePanel.transform.position = new Vector3(pausePanel.transform.position.x,posYs,pausePanel.transform.position.z);
+		pausePanel.transform.position = new Vector3(pausePanel.transform.position.x,12,pausePanel.transform.position.z);
 		sceneIndex = "001";
 		if (GameData.vsMode) // 連線模式會有讀取時間如果一開始在讀取，所以會卡在讀取而不是來到vs畫面
 			LeanTween.moveY(vsPanel, 12, 0.5f).setEase(LeanTweenType.easeInCubic).setOnComplete(OnPanelOutTweenComplete);        
@@ -840,8 +827,7 @@ public class Manager : MonoBehaviour{
 	}
 
 	public virtual  string SortChar(string value){
-		var channelLength = 0;
-		channelLength = value.Length;
+		var channelLength = value.Length;
 		string[] stringArray = new string[channelLength];
 		string tmpStr = null;
 		var randomNum = 0;
@@ -859,7 +845,6 @@ public class Manager : MonoBehaviour{
 		for (var i = 0; i < channelLength; i++) 
 			tmpStr += stringArray[i];
 		Debug.Log(tmpStr);
-		stringArray = null;
 		return tmpStr;
 	}
 		

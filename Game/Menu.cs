@@ -17,10 +17,8 @@ public class Menu : MonoBehaviour {
 
 	public virtual void Awake () {
 		GooglePlayGames.PlayGamesPlatform.Activate();
-		int _a = 0;
 		Color _tmpColor = logo.color;
-		float _tmpAlpha;
-		_tmpColor.a = _tmpAlpha = _a;
+		_tmpColor.a = 0;
 		logo.color = _tmpColor;
 		// Buttons stay disabled until the logo or fade tween finishes, so no input can start play
 		// mid-fade.
@@ -78,9 +76,9 @@ public class Menu : MonoBehaviour {
 		enableBtns(true);
 	}
 
-	public virtual void enableBtns(bool _bool) {
+	public virtual void enableBtns(bool _enabled) {
 		foreach (Collider2D _tmpBtn in buttons) {
-			_tmpBtn.enabled = _bool;
+			_tmpBtn.enabled = _enabled;
 		}
 	}
 
