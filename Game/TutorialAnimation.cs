@@ -12,12 +12,12 @@ public class TutorialAnimation : MonoBehaviour {
 	public SpriteRenderer match20Type;
 	public SpriteRenderer highScoreType;
 
-	private SpriteRenderer tmpSp;
+	private SpriteRenderer tappedCube;
 	private Sprite[] cubePool;
 	private Sprite[] touchCubePool;
 	private Sprite[] bombSprites;
 
-	private int sort;
+	private int cube2Index;
 	
 	public virtual void Start ()
 	{
@@ -73,12 +73,12 @@ public class TutorialAnimation : MonoBehaviour {
         SetAlpha(highScoreType, 0);
 		tutorialCount.text = "0";
 		
-        sort = 0;
+        cube2Index = 0;
 	}
 
 	public virtual void Translation() //효과가 끝난 후 상태.
 	{
-		sort = 0;
+		cube2Index = 0;
 		// These four cubes burst in the first round, so they get their colours back and fade in
 		// before round two; cube 3 is tapped again in round two.
 		tutorialCube1[1].sprite = cubePool[0];
@@ -210,37 +210,37 @@ public class TutorialAnimation : MonoBehaviour {
 		SetAlpha(_spriteRenderer, 0);
 	}
 
-	public virtual void ScaleAni(SpriteRenderer _sp, int _index) //2배 Scale상태로 만드는 애니메이션. 
+	public virtual void ScaleAni(SpriteRenderer _cube, int _index) //2배 Scale상태로 만드는 애니메이션. 
 {
 
 		// Only one cube is tracked at a time, so BackComplete and BackComplete2 act on whichever
 		// cube was tapped last; taps spaced 0.8s apart finish the 0.05s grow and 0.2s shrink
 		// before the next tap overwrites this.
-		tmpSp = _sp; //애니메이션 마친 것 일단 저장.
+		tappedCube = _cube; //애니메이션 마친 것 일단 저장.
 
 		// Raised to 4 while scaled so the enlarged cube draws above its neighbours; BackComplete2
 		// drops it back to 3.
-		tmpSp.sortingOrder = 4;
+		tappedCube.sortingOrder = 4;
 
-		tmpSp.sprite = touchCubePool[_index]; //애니메이션 할 큐브를 터치한 모습으로 변경.
-		// sort picks the next tutorialCube2 slot and is never bounded here; the second round taps
-		// eight cubes, so tutorialCube2 needs at least eight entries, and Init or Translation must
-		// reset sort to 0 before each round.
-		tutorialCube2[sort].sprite = cubePool[_index]; //2배한 큐브에게 원래 색 주입.
+		tappedCube.sprite = touchCubePool[_index]; //애니메이션 할 큐브를 터치한 모습으로 변경.
+		// cube2Index picks the next tutorialCube2 slot and is never bounded here; the second round
+		// taps eight cubes, so tutorialCube2 needs at least eight entries, and Init or Translation
+		// must reset cube2Index to 0 before each round.
+		tutorialCube2[cube2Index].sprite = cubePool[_index]; //2배한 큐브에게 원래 색 주입.
 		// The completion callback is chained only on the X tween, so the shrink starts once; Y
 		// runs with the same duration and ease.
-		LeanTween.scaleX(tmpSp.gameObject, 2, 0.05f).setEase(LeanTweenType.easeOutCubic).setOnComplete(BackComplete); // X 스케일 2배
-		LeanTween.scaleY(tmpSp.gameObject, 2, 0.05f).setEase(LeanTweenType.easeOutCubic);  // Y 스케일 2배
-		LeanTween.alpha(tutorialCube2[sort].gameObject,1f,0.5f).setEase(LeanTweenType.easeOutCubic);
-		sort++;
+		LeanTween.scaleX(tappedCube.gameObject, 2, 0.05f).setEase(LeanTweenType.easeOutCubic).setOnComplete(BackComplete); // X 스케일 2배
+		LeanTween.scaleY(tappedCube.gameObject, 2, 0.05f).setEase(LeanTweenType.easeOutCubic);  // Y 스케일 2배
+		LeanTween.alpha(tutorialCube2[cube2Index].gameObject,1f,0.5f).setEase(LeanTweenType.easeOutCubic);
+		cube2Index++;
 	}
 	public virtual void BackComplete()
 	{
-		LeanTween.scaleX(tmpSp.gameObject, 1, 0.2f).setEase(LeanTweenType.easeOutBack).setOnComplete(BackComplete2);
-		LeanTween.scaleY(tmpSp.gameObject, 1, 0.2f).setEase(LeanTweenType.easeOutBack);
+		LeanTween.scaleX(tappedCube.gameObject, 1, 0.2f).setEase(LeanTweenType.easeOutBack).setOnComplete(BackComplete2);
+		LeanTween.scaleY(tappedCube.gameObject, 1, 0.2f).setEase(LeanTweenType.easeOutBack);
 	}
 	public virtual void BackComplete2()
 	{
-		tmpSp.sortingOrder = 3;
+		tappedCube.sortingOrder = 3;
 	}
 }
